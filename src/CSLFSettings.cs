@@ -20,6 +20,7 @@ namespace SyncLastFiles
         public const string strLeftPaneBackupFolder = "LeftPaneBackupFolder";
         public const string strRightPaneBackupFolder = "RightPaneBackupFolder";
         public const string strSelectDays = "SelectDays";
+        public const string strProject = "Project";
         //---form settings---
         public const string strMainForm = "MainForm";
         public const string strLeft = "Left";
