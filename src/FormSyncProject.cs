@@ -218,7 +218,6 @@ namespace SyncLastFiles
 			// 
 			// FormSyncProject
 			// 
-			this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
 			this.ClientSize = new System.Drawing.Size(696, 438);
 			this.Controls.Add(this.tabControl);
 			this.Name = "FormSyncProject";
