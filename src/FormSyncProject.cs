@@ -564,6 +564,8 @@ namespace SyncLastFiles
 
         public void MergeFiles()
         {
+            CopyLeftToRight();
+            CopyRightToLeft();
         }
     }
 }

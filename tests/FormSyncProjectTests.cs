@@ -52,6 +52,29 @@ namespace SyncLastFiles.Tests
 		}
 
 		[Fact]
+		public void MergeLeavesTheNewerCopyOfEveryNameInBothFolders()
+		{
+			WriteFile("L/l.txt", "left new", DateTime.Now);
+			WriteFile("R/l.txt", "right old", DateTime.Now.AddHours(-1));
+			WriteFile("R/r.txt", "right new", DateTime.Now);
+			WriteFile("L/r.txt", "left old", DateTime.Now.AddHours(-1));
+			WriteFile("L/lonly.txt", "lonly", DateTime.Now);
+			WriteFile("R/ronly.txt", "ronly", DateTime.Now);
+			FormSyncProject form = OpenProject(LoadProject());
+
+			Assert.Equal(2, CloseMessageBoxes(form.MergeFiles).Count);
+
+			foreach (string side in new string[] { "L", "R" })
+			{
+				Assert.Equal("left new", File.ReadAllText(PathOf(side + "/l.txt")));
+				Assert.Equal("right new", File.ReadAllText(PathOf(side + "/r.txt")));
+				Assert.Equal(4, Directory.GetFiles(PathOf(side)).Length);
+			}
+			Assert.Equal("right old", File.ReadAllText(Path.Combine(Directory.GetDirectories(PathOf("Rbak"))[0], "l.txt")));
+			Assert.Equal("left old", File.ReadAllText(Path.Combine(Directory.GetDirectories(PathOf("Lbak"))[0], "r.txt")));
+		}
+
+		[Fact]
 		public void ClosingSavesWindowSettingsThatANewWindowReadsBack()
 		{
 			// maximizing needs the MDI parent that the program gives the window
