@@ -65,8 +65,8 @@ namespace SyncLastFiles.Tests
 		protected FormSyncProject OpenProject(XmlElement project)
 		{
 			FormSyncProject form = new FormSyncProject();
-			form.Show();
 			form.Prepare(project);
+			form.Show();
 			form.ResyncFiles();
 			return form;
 		}
