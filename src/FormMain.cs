@@ -214,9 +214,10 @@ namespace SyncLastFiles
 
 		private void menuItemRefresh_Click(object sender, System.EventArgs e)
 		{
-			if (ActiveSyncForm!=null)
+			FormSyncProject form=ActiveSyncForm;
+			if (form!=null)
 			{
-				ActiveSyncForm.ResyncFiles();
+				form.ResyncFiles();
 				UpdateStatusBar();
 			}
 		}
@@ -241,11 +242,12 @@ namespace SyncLastFiles
 
 		private void FormMain_MdiChildActivate(object sender, System.EventArgs e)
 		{
-			if (ActiveSyncForm==null)
+			FormSyncProject form=ActiveSyncForm;
+			if (form==null)
 				return;
 			//showing the project's days must not resync by itself
 			m_bShowingDays=true;
-			this.numericUpDownDays.Value=CSLFSettings.getSelectDaysAttribute(ActiveSyncForm.ProjectSettings);
+			this.numericUpDownDays.Value=CSLFSettings.getSelectDaysAttribute(form.ProjectSettings);
 			m_bShowingDays=false;
 			UpdateStatusBar();
 		}
