@@ -427,15 +427,15 @@ namespace SyncLastFiles
 							string sourceitem=iterator.SubItems[1].Text+"\\"+iterator.Text;
 							string targetitem=targetpath+sourceitem.Substring(sourcepath.Length, sourceitem.Length-sourcepath.Length);
 						
-							//create target directory if needed
-							int lastindex = targetitem.LastIndexOf("\\");
-							string dirpath=targetitem.Substring(0, lastindex);
-							if (!Directory.Exists(dirpath))
-								Directory.CreateDirectory(dirpath);
-						
-							//copy file
 							try
 							{
+								//create target directory if needed
+								int lastindex = targetitem.LastIndexOf("\\");
+								string dirpath=targetitem.Substring(0, lastindex);
+								if (!Directory.Exists(dirpath))
+									Directory.CreateDirectory(dirpath);
+						
+								//copy file
 								// The backup runs before the overwrite. If it throws, the catch
 								// below skips the copy for that file.
 								BackupFile(dtBackup, targetpath, targetitem, targetBackupPath);

@@ -123,6 +123,16 @@ namespace SyncLastFiles.Tests
 			Assert.Contains("q.txt", (string)shown[0]);
 			Assert.True(File.Exists(PathOf("L/r.txt")));
 
+			// so is a file whose target subfolder cannot be created
+			WriteFile("L/sub", "a file where the subfolder goes", DateTime.Now);
+			WriteFile("R/sub/s.txt", "s", DateTime.Now);
+			WriteFile("R/t.txt", "t", DateTime.Now);
+			form.ResyncFiles();
+			shown = CloseMessageBoxes(form.CopyRightToLeft);
+			Assert.StartsWith("Copying complete: Files copied but some errors occured:", (string)Assert.Single(shown));
+			Assert.Contains("s.txt", (string)shown[0]);
+			Assert.True(File.Exists(PathOf("L/t.txt")));
+
 			// an empty target folder
 			form.Prepare(LoadProject("LeftPaneFolder='" + PathOf("L") + "' RightPaneFolder=''"));
 			Assert.Equal("target path is empty", Assert.Throws<Exception>(new Action(form.CopyLeftToRight)).Message);
