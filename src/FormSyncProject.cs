@@ -419,7 +419,10 @@ namespace SyncLastFiles
 						{
 							Application.DoEvents();
 							if (prprogress.Canceled)
+							{
+								aerror.Add("Copying canceled, the remaining files were not copied");
 								break;
+							}
 						}
 						
 						if (iterator.Checked)
