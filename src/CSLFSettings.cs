@@ -65,8 +65,14 @@ namespace SyncLastFiles
             if (File.Exists(strSettingsFileName))
             {
                 TextReader tr = File.OpenText(strSettingsFileName);
-                doc.Load(tr);
-                tr.Close();
+                try
+                {
+                    doc.Load(tr);
+                }
+                finally
+                {
+                    tr.Close();
+                }
             }
             else
             {
@@ -80,8 +86,14 @@ namespace SyncLastFiles
         {
             // This rewrites the whole file from the in-memory document.
             TextWriter tw = File.CreateText(strSettingsFileName);
-            doc.Save(tw);
-            tw.Close();
+            try
+            {
+                doc.Save(tw);
+            }
+            finally
+            {
+                tw.Close();
+            }
         }
 
         public XmlDocument Settings
