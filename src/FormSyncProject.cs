@@ -254,8 +254,8 @@ namespace SyncLastFiles
 
 		public void ResyncFiles()
 		{
-			FormProgress prprogress = new FormProgress();
-			prprogress.Show(this);
+			FormProgress progress = new FormProgress();
+			progress.Show(this);
 			try
 			{
 				// Both trees are scanned in full before loading, so the progress maximum is the
@@ -263,15 +263,15 @@ namespace SyncLastFiles
 				ArrayList leftpane=FindFilesInFolder(m_projectSettings.GetAttribute(CSLFSettings.strLeftPaneFolder));
 				ArrayList rightpane=FindFilesInFolder(m_projectSettings.GetAttribute(CSLFSettings.strRightPaneFolder));
 
-				prprogress.SetMaxSize(leftpane.Count+rightpane.Count);
-				LoadListView(leftpane, this.listViewFilesLeft, prprogress);
-				LoadListView(rightpane, this.listViewFilesRight, prprogress);
+				progress.SetMaxSize(leftpane.Count+rightpane.Count);
+				LoadListView(leftpane, this.listViewFilesLeft, progress);
+				LoadListView(rightpane, this.listViewFilesRight, progress);
 				// This runs after both panes are loaded, because it pairs rows across them.
 				DropChecks();
 			}
 			finally
 			{
-				prprogress.Close();
+				progress.Close();
 			}
 		}
 
@@ -404,21 +404,21 @@ namespace SyncLastFiles
 			// One timestamp serves the whole run, so every backup from this copy lands in the same
 			// dated folder.
 			DateTime dtBackup=DateTime.Now;
-			FormProgress prprogress = new FormProgress();
+			FormProgress progress = new FormProgress();
 			try
 			{
-				prprogress.SetMaxSize(listview.Items.Count);
-				prprogress.Show(this);
+				progress.SetMaxSize(listview.Items.Count);
+				progress.Show(this);
 				listview.BeginUpdate();
 				try
 				{
 					foreach(ListViewItem iterator in listview.Items)
 					{
-						prprogress.Increment();
+						progress.Increment();
 						if (iterator.Index%10==1)	//let windows update progress window from time to time
 						{
 							Application.DoEvents();
-							if (prprogress.Canceled)
+							if (progress.Canceled)
 							{
 								aerror.Add("Copying canceled, the remaining files were not copied");
 								break;
@@ -479,7 +479,7 @@ namespace SyncLastFiles
 			}
 			finally
 			{
-				prprogress.Close();
+				progress.Close();
 			}
 		}
 
