@@ -412,10 +412,10 @@ namespace SyncLastFiles
 				listview.BeginUpdate();
 				try
 				{
-					foreach(ListViewItem iterator in listview.Items)
+					foreach(ListViewItem item in listview.Items)
 					{
 						progress.Increment();
-						if (iterator.Index%10==1)	//let windows update progress window from time to time
+						if (item.Index%10==1)	//let windows update progress window from time to time
 						{
 							Application.DoEvents();
 							if (progress.Canceled)
@@ -425,9 +425,9 @@ namespace SyncLastFiles
 							}
 						}
 						
-						if (iterator.Checked)
+						if (item.Checked)
 						{
-							string sourceitem=iterator.SubItems[1].Text+"\\"+iterator.Text;
+							string sourceitem=item.SubItems[1].Text+"\\"+item.Text;
 							string targetitem=targetpath+sourceitem.Substring(sourcepath.Length, sourceitem.Length-sourcepath.Length);
 						
 							try
@@ -448,15 +448,15 @@ namespace SyncLastFiles
 									File.SetAttributes(targetitem, FileAttributes.Normal);
 								File.Copy(sourceitem, targetitem, true);
 						    	// A copied row is unticked, so running the copy again skips it.
-						    	iterator.Checked=false;
-								iterator.BackColor=Color.ForestGreen;
+						    	item.Checked=false;
+								item.BackColor=Color.ForestGreen;
 							}
 							catch(Exception exc)
 							{
 								// Failures are collected rather than thrown, so one bad file does
 								// not stop the rest.
 								aerror.Add(string.Format("Error {0} occurs when trying to copy {1}", exc.Message, sourceitem));
-								iterator.BackColor=Color.Tomato;
+								item.BackColor=Color.Tomato;
 							}
 						
 						}
