@@ -224,20 +224,23 @@ namespace SyncLastFiles
 
 		private void menuItemCopyLeftToRight_Click(object sender, System.EventArgs e)
 		{
-			if (ActiveSyncForm!=null)
-				ActiveSyncForm.CopyLeftToRight();
+			FormSyncProject form=ActiveSyncForm;
+			if (form!=null)
+				form.CopyLeftToRight();
 		}
 
 		private void menuItemCopyRightToLeft_Click(object sender, System.EventArgs e)
 		{
-			if (ActiveSyncForm!=null)
-				ActiveSyncForm.CopyRightToLeft();
+			FormSyncProject form=ActiveSyncForm;
+			if (form!=null)
+				form.CopyRightToLeft();
 		}
 
 		private void menuItemMerge_Click(object sender, System.EventArgs e)
 		{
-			if (ActiveSyncForm!=null)
-				ActiveSyncForm.MergeFiles();
+			FormSyncProject form=ActiveSyncForm;
+			if (form!=null)
+				form.MergeFiles();
 		}
 
 		private void FormMain_MdiChildActivate(object sender, System.EventArgs e)
